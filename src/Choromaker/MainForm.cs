@@ -252,18 +252,18 @@ namespace Choromaker{
 			InitializeComponent();
 			
 			//Documentフォルダ案内
-            if (!System.IO.Directory.Exists(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\ちょろめいかー"))
+            if (!System.IO.Directory.Exists(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ちょろめいかー")))
             {
-				System.IO.Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\ちょろめいかー");
+				System.IO.Directory.CreateDirectory(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ちょろめいかー"));
 				//初回起動時のみドキュメント案内
 				if(System.IO.File.Exists("Readme.txt")){
 					Process.Start("Readme.txt");
 				}
             }
 
-            // Ends with a backslash so an output folder is formed by appending the sanitised
-            // shortcut name directly.
-            MyDocuments = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + @"\ちょろめいかー\";
+            // Ends with the directory separator so an output folder is formed by appending the
+            // sanitised shortcut name directly.
+            MyDocuments = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "ちょろめいかー") + Path.DirectorySeparatorChar;
             // All loaded icons land at one fixed path in this folder, so each new image replaces
             // the last; the folder is removed on close.
             TempDir = MyDocuments + @"temp" ;
@@ -566,6 +566,7 @@ namespace Choromaker{
 			//クリック
 			button1.Click += new System.EventHandler(button1_Click);
             Label.Click += new System.EventHandler(Label_Click);
+            Picture.Click += new System.EventHandler(pictureBox1_Click);
 			
 			//ドラック＆ドロップ
 			Label.DragDrop += new DragEventHandler(this.Drop);
