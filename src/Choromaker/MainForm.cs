@@ -378,10 +378,13 @@ namespace Choromaker{
 			}catch{
 				result = false;
 			}
-			// Runs even when earlier steps failed, and an exception thrown here is not caught in
-			// this method.
+			// Runs even when earlier steps failed; a ZIP that cannot be written makes the result false.
 			if(ZIP.Checked){
-				MakeZip(dirname);
+				try{
+					MakeZip(dirname);
+				}catch{
+					result = false;
+				}
 			}
 			return result;
 		}
@@ -403,8 +406,9 @@ namespace Choromaker{
 			ofd.CheckPathExists = true;
 			
 			if( ofd.ShowDialog() == DialogResult.OK ){
-				// A second pick while a load is running is dropped silently rather than queued.
-				if(!LoadLocalWorker.IsBusy){
+				// A second pick while either load is running is dropped silently rather than queued,
+				// as both loads write the same temp PNG.
+				if(!LoadLocalWorker.IsBusy && !LoadURLWorker.IsBusy){
 					LoadLocalWorker.RunWorkerAsync(ofd.FileName);
 				}
 			}
@@ -520,14 +524,14 @@ namespace Choromaker{
 			{
 				//ローカルファイル
 				string[] filename =(string[])e.Data.GetData(DataFormats.FileDrop);
-				if(!LoadLocalWorker.IsBusy){
+				if(!LoadLocalWorker.IsBusy && !LoadURLWorker.IsBusy){
 					// Only the first dropped file is used; the others are ignored.
 					LoadLocalWorker.RunWorkerAsync(filename[0]);
 				}
 			}else if(e.Data.GetDataPresent(DataFormats.Text)){
 				//Web上の画像収得
 				string url = (string)e.Data.GetData(DataFormats.Text);
-				if(!LoadURLWorker.IsBusy){
+				if(!LoadURLWorker.IsBusy && !LoadLocalWorker.IsBusy){
 					LoadURLWorker.RunWorkerAsync(url);
 				}
 			}
@@ -654,10 +658,9 @@ namespace Choromaker{
 				var ms = new System.IO.MemoryStream();
 				
 				System.Net.WebRequest req = System.Net.WebRequest.Create(url);
-				// The response and stream are not disposed here; the data is copied fully into
-				// memory first because Bitmap needs a readable stream that outlives the download.
-				var br = new System.IO.BinaryReader(req.GetResponse().GetResponseStream());
-				
+				// The data is copied fully into memory first because Bitmap needs a readable stream
+				// that outlives the download; closing the reader closes the response stream.
+				using (var br = new System.IO.BinaryReader(req.GetResponse().GetResponseStream()))
 				while (true) {
 					var img = new byte[SplitSize];
 					var len = br.Read(img, 0, SplitSize);
@@ -668,6 +671,7 @@ namespace Choromaker{
 						ms.Write(img, 0, len);
 					}
 				}
+				ms.Position = 0;
 				using (var bmp = new Bitmap(ms)) {
 					//描画座標決定
 					if(bmp.Size.Width != bmp.Size.Height){
