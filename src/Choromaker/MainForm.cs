@@ -13,7 +13,7 @@ using System.Runtime.CompilerServices;
 
 namespace Choromaker{
 	/// <summary>
-	/// MainAppCompiler
+	/// MainForm
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -389,12 +389,12 @@ namespace Choromaker{
 			return result;
 		}
 		
-		void pictureBox1_Click(object sender, EventArgs e)
+		void Picture_Click(object sender, EventArgs e)
 		{
-			MakePiuture();
+			MakePicture();
 		}
 		
-		private void MakePiuture(){
+		private void MakePicture(){
 			System.Windows.Forms.OpenFileDialog ofd = new System.Windows.Forms.OpenFileDialog();
 
 			ofd.InitialDirectory = "C:\\";
@@ -496,7 +496,7 @@ namespace Choromaker{
 		 */
 		void Label_Click(object sender, EventArgs e)
 		{
-			MakePiuture();
+			MakePicture();
 		}
 
 		//テキストボックスを触ったときのイベント
@@ -570,7 +570,7 @@ namespace Choromaker{
 			//クリック
 			button1.Click += new System.EventHandler(button1_Click);
             Label.Click += new System.EventHandler(Label_Click);
-            Picture.Click += new System.EventHandler(pictureBox1_Click);
+            Picture.Click += new System.EventHandler(Picture_Click);
 			
 			//ドラック＆ドロップ
 			Label.DragDrop += new DragEventHandler(this.Drop);
@@ -799,15 +799,15 @@ namespace Choromaker{
 		void LoadTitleWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			if (!e.Cancelled) {
-				string url = (string)e.Result;
+				string title = (string)e.Result;
 				// An empty name is filled in directly; an existing name is replaced only if the
 				// user confirms.
 				if(ShortcutName.Text.Length == 0){
-					ShortcutName.Text = url;
+					ShortcutName.Text = title;
 				}else{
-					DialogResult msg = System.Windows.Forms.MessageBox.Show(URLTitleLeft + url + URLTitleRight,"Webページタイトル挿入",System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk);
+					DialogResult msg = System.Windows.Forms.MessageBox.Show(URLTitleLeft + title + URLTitleRight,"Webページタイトル挿入",System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxIcon.Asterisk);
 					if(msg == DialogResult.Yes){
-						ShortcutName.Text = url;
+						ShortcutName.Text = title;
 					}
 				}
 			}
