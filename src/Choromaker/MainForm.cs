@@ -19,16 +19,16 @@ namespace Choromaker{
 	{
 		//定数宣言
 		private const string SuccessMsg = "生成に成功しました！";
-		/// <summary>
-		/// Mirrors the tooltip wording; the version text in ZipMsg is written into every zip
-		/// comment, so it is kept apart from the assembly version.
-		/// </summary>
 		private const string FailMsg = "生成に失敗しました。";
 		private const string PictureErrorMsg = "画像の読み取りに失敗しました。";
 		private const string URLNONEMsg = "URLを入力してください。";
 		private const string URLErrorMsg = "URLの入力が正しくありません。";
 		private const string URLTitleLeft = "開いたページのタイトルの\n「";
 		private const string URLTitleRight = "」\nを名前に挿入しますか？";
+		/// <summary>
+		/// The version text is written into every zip comment, so it is kept apart from the
+		/// assembly version.
+		/// </summary>
 		private const string ZipMsg = "ちょろめいかー Ver1.2.3\n作者:山本\nTwitter:@BrineTo";
 
 		/// <summary>
