@@ -8,8 +8,6 @@ using System.Text;
 using System.Net;
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
-using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 
 namespace Choromaker{
 	/// <summary>
@@ -422,11 +420,9 @@ namespace Choromaker{
         }
         
 		private bool CheckURL(string url){
-			var status = GetStatusCode(url);
 			// Any status below 400, including redirects, counts as reachable; GetStatusCode
 			// rethrows when there is no response at all, such as on a DNS failure.
-			var code = (int)status;
-			return (code < 400);
+			return (int)GetStatusCode(url) < 400;
 		}
 		
 		//URL存在確認 http://www.atmarkit.co.jp/fdotnet/dotnettips/1045httpchk/httpchk.html
@@ -648,7 +644,7 @@ namespace Choromaker{
 			// The image is fitted into the 128x128 square keeping its aspect ratio and centred.
 			// Example: a 256x128 source gives w=128, h=64, scrY=32, so there is a 32px transparent
 			// band above and below.
-			int w=128,h=128;
+			int w=size,h=size;
 			try {
 				var url = new Uri((string)e.Argument);
 
@@ -676,10 +672,10 @@ namespace Choromaker{
 					//描画座標決定
 					if(bmp.Size.Width != bmp.Size.Height){
 			    		if(bmp.Size.Width > bmp.Size.Height){
-			    			h = (int)(w * ((double)bmp.Size.Height / ((double)bmp.Size.Width)));
+			    			h = (int)(w * ((double)bmp.Size.Height / bmp.Size.Width));
 			    			scrY = scrY + ((w - h) / 2);
 			    		}else{
-			    			w = (int)(h * ((double)bmp.Size.Width / ((double)bmp.Size.Height)));
+			    			w = (int)(h * ((double)bmp.Size.Width / bmp.Size.Height));
 			    			scrX = scrX + ((h - w) / 2);
 			    		}
 			    	}
@@ -714,7 +710,7 @@ namespace Choromaker{
 			const int size = 128;
 			int scrY=0;
 			int scrX=0;
-			int w=128,h=128;
+			int w=size,h=size;
 			
 			try {
 				// Bitmap keeps the source file locked while open, so the image is drawn into a new
@@ -723,10 +719,10 @@ namespace Choromaker{
 					//描画座標決定
 					if(bmp.Size.Width != bmp.Size.Height){
 			    		if(bmp.Size.Width > bmp.Size.Height){
-			    			h = (int)(w * ((double)bmp.Size.Height / ((double)bmp.Size.Width)));
+			    			h = (int)(w * ((double)bmp.Size.Height / bmp.Size.Width));
 			    			scrY = scrY + ((w - h) / 2);
 			    		}else{
-			    			w = (int)(h * ((double)bmp.Size.Width / ((double)bmp.Size.Height)));
+			    			w = (int)(h * ((double)bmp.Size.Width / bmp.Size.Height));
 			    			scrX = scrX + ((h - w) / 2);
 			    		}
 			    	}
@@ -759,7 +755,7 @@ namespace Choromaker{
 				Label.Visible = false;
 				// ImageLocation is also the source path that MakeManifestFile copies, so it must
 				// point at the generated 128px PNG and not at the user's original.
-				Picture.ImageLocation =  System.IO.Path.Combine( TempDir, PngName ); ;
+				Picture.ImageLocation =  System.IO.Path.Combine( TempDir, PngName );
 				setButton();
 			}
 		}
